@@ -21,7 +21,7 @@ namespace Mango.Packer.Release
 
                 var CurrentDirectory = Path.GetDirectoryName(Assembly.GetEntryAssembly().Location);
 
-                var mainFolder = "C:\\AppRelease";
+                var mainFolder = Path.DirectorySeparatorChar == '\\' ? "C:\\AppRelease" : "/AppRelease";
                 var mainTargetDirectory = mainFolder + "\\" + DateTime.Now.ToString("yyyyMMddHHmmss") + Path.GetRandomFileName();
 
                 if (!Directory.Exists(mainFolder))
@@ -78,7 +78,7 @@ namespace Mango.Packer.Release
                 ext = ext + ".zip";
                 ZipFile.CreateFromDirectory(mainTargetDirectory, mainFolder + @"\" + ext);
                 Directory.Delete(mainTargetDirectory, true);
-                System.Diagnostics.Process.Start(mainFolder);
+                System.Diagnostics.Process.Start("explorer.exe", mainFolder);
                 Console2.printn("Done");
 
             }
@@ -97,7 +97,7 @@ namespace Mango.Packer.Release
             procStartInfo.UseShellExecute = false;
             procStartInfo.FileName = "xcopy";
             procStartInfo.WindowStyle = System.Diagnostics.ProcessWindowStyle.Normal;
-            procStartInfo.Arguments = "\"" + SolutionDirectory + "\\*.*\" " + "\"" + TargetDirectory + "\\\" /e /y /I";
+            procStartInfo.Arguments = "\"" + SolutionDirectory + "\\*.*\" " + "\"" + TargetDirectory + "\" /e /y /I";
 
             if (!string.IsNullOrEmpty(exclude))
             {
